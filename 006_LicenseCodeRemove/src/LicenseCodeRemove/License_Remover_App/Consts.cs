@@ -1,0 +1,7 @@
+namespace Obnofen.SoftwareLicenseUtility
+{
+    public class Consts
+    {
+        public const string LocalHost = "localhost";
+    }
+}

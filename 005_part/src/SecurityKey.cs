@@ -55,6 +55,24 @@ namespace Obnofen.Pospac.Engine.Invoke
             LV_MOD1_OPT_SAR = (5 << 16) + 0x01,
             LV_MOD1_OPT_Navigate = (5 << 16) + 0x00,
 
+            FM = FM_MOD1_OPT_TAT,
+            LV = LV_MOD1_OPT_Navigate,
+            ADVANCED = LV_MOD1_OPT_SmartBase,
+            MAP = LV_MOD3_OPT_POSPC,
+            INS = (5 << 16) + 0x06,
+
+            SmartBase = AV_MOD1_OPT_SmartBase,
+            SARFull = AV_MOD1_OPT_SAR,
+            RapidOrthoFull = AV_MOD2_OPT_RO,
+            PhotoHydroFull = AV_MOD2_OPT_POSEO,
+            PhotoPro = AV_MOD2_OPT_CalQC,
+            SturdyHarden = AV_MOD2_OPT_ATG,
+            DSS_Full = AV_MOD2_OPT_ImageProcessing,
+            ObliqueHydro = AV_MOD2_OPT_Oblique,
+            TopoLite = AV_MOD3_OPT_POSPC,
+            GNSSInertialSingleBaseFull = AV_MOD1_OPT_Navigate,
+            GNSSInertialSingleBase = (5 << 16) + 0x04,
+            GnssInertialLowCost = (5 << 16) + 0x05,
         }
 
         public enum product_type
@@ -64,6 +82,9 @@ namespace Obnofen.Pospac.Engine.Invoke
             PROD_TYPE_LV,
             PROD_TYPE_MV,
             PROD_TYPE_FM,
+            PRODUCT_TYPE_ERROR = -1,
+            pt_None = PROD_TYPE_OLD_KEY, nop = pt_None,
+            AV = PROD_TYPE_AV, LV = PROD_TYPE_LV, MV = PROD_TYPE_MV, FM = PROD_TYPE_FM,
         }
 
         private static void CheckCallerForSamePublicToken()
@@ -320,6 +341,14 @@ namespace Obnofen.Pospac.Engine.Invoke
             {
                 Option = name;
                 DemoStatus = isDemo;
+            }
+
+            public int Module
+            {
+                get
+                {
+                    return ((int)Option) >> 16;
+                }
             }
 
             public int Mask

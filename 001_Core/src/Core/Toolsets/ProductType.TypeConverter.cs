@@ -5,6 +5,7 @@ using System.Reflection;
 // for Resource management
 using System.Resources;
 using System.Threading;
+using Obnofen.Pospac.Engine.Invoke;
 
 namespace Obnofen.Pospac.Key.Toolsets
 {

@@ -87,7 +87,9 @@ namespace Obnofen.Pospac.Key.Core
             Direct,
             Initial,
             Standalone,
-            Partner
+            Partner,
+            PRC,
+            Unknown
         }
 
         public CustomerType(Customer customer)

@@ -524,7 +524,7 @@ namespace Obnofen.Pospac.UI.Key
                     scrn = Screen.FromPoint(Control.MousePosition);
                 }
 
-                Font captionFont = GetCaptionFont( );
+                Font captionFont = GetCaptionFont( ) ?? SystemFonts.CaptionFont;
                 Graphics grfx = textBox.CreateGraphics( );
                 SizeF desired = grfx.MeasureString(text, textBox.Font, (Int32) ( scrn.Bounds.Height * 0.6) , StringFormat.GenericTypographic );
                 textBox.Height = ( Int32 ) Math.Min(desired.Height * 1.05 + 4, scrn.Bounds.Height * 0.6);

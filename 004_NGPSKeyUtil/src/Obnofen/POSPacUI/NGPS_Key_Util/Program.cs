@@ -40,7 +40,7 @@ namespace POSPacKeyUtil
             using (var securityKey = new SecurityKey())
             {
                 productType = SecurityKey.product_type.PRODUCT_TYPE_ERROR;
-                result = securityKey.InspectKey(ref productType);
+                result = securityKey.InspectKey(out productType);
             }
 
             switch (result)

@@ -18,14 +18,11 @@ namespace Tests
     {
         const string Error = "Error: ";
 
-        static void Run(Ui.Step step, params Ui.Step[] more)
+        static void Run(params Ui.Step[] steps)
         {
             using (FormLicenseManager form = new FormLicenseManager(new RMSDKCore(), Consts.LocalHost, true))
             {
-                List<Ui.Step> steps = new List<Ui.Step> { step };
-                steps.AddRange(more);
-                steps.Add(Ui.On<FormLicenseManager>(f => f.Close()));
-                Ui.Run(() => form.ShowDialog(), steps.ToArray());
+                Ui.Run(() => form.ShowDialog(), steps.Concat(new[] { Ui.On<FormLicenseManager>(f => f.Close()) }).ToArray());
             }
         }
 

@@ -76,6 +76,7 @@ namespace Tests
             Assert.AreEqual("Land (LV)", converter.ConvertToString(SecurityKey.product_type.LV));
             Assert.AreEqual("Unknown", converter.ConvertToString(SecurityKey.product_type.PRODUCT_TYPE_ERROR));
             Assert.AreEqual(SecurityKey.product_type.MV, converter.ConvertFrom("Marine (MV)"));
+            Assert.AreEqual((int)SecurityKey.product_type.LV, converter.ConvertTo(new ProductType(SecurityKey.product_type.LV), typeof(int)));
         }
 
         [Test]

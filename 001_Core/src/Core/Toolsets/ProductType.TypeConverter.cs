@@ -100,7 +100,7 @@ namespace Obnofen.Pospac.Key.Toolsets
       }
       else if (destinationType == typeof(int))
       {
-        return (int)value;
+        return (value is ProductType) ? (int)(ProductType)value : (int)value;
       }
       return base.ConvertTo(context, culture, value, destinationType);
     }

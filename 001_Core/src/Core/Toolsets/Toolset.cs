@@ -140,7 +140,7 @@ namespace Obnofen.Pospac.Key.Toolsets
     /// <returns></returns>
     public override int GetHashCode()
     {
-      return this.PartNumber.GetHashCode();
+      return StringComparer.OrdinalIgnoreCase.GetHashCode( this.PartNumber );
     }
 
     /// <summary>

@@ -112,7 +112,7 @@ namespace Obnofen.Pospac.Key.Toolsets
 
         public bool Equals(ToolsetCollection other)
         {
-            return this.SequenceEqual(other);
+            return other != null && this.SequenceEqual(other);
         }
 
         #endregion

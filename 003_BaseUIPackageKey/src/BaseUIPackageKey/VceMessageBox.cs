@@ -542,7 +542,7 @@ namespace Obnofen.Pospac.UI.Key
                 int buttonMargin = 0;
                 if (m_Icon != null)
                 {
-                    buttonMargin = Icon.Width + 2 * m_IconMargin;
+                    buttonMargin = m_Icon.Width + 2 * m_IconMargin;
                 }
 
                 buttonGroupWidth = button1.Width;
@@ -563,7 +563,7 @@ namespace Obnofen.Pospac.UI.Key
 
                 // calc height needed
                 int height = textBox.Height + m_TextMargin + m_ButtonMargin;
-                height = Math.Max((m_Icon != null ? Icon.Height + m_IconMargin : 0) + m_ButtonMargin, height);
+                height = Math.Max((m_Icon != null ? m_Icon.Height + m_IconMargin : 0) + m_ButtonMargin, height);
 
                 this.ClientSize = new Size(width, height);
     
@@ -603,6 +603,7 @@ namespace Obnofen.Pospac.UI.Key
 
                 button1.Left = bLocation;
                 grfx.Dispose( );
+                captionFont.Dispose( );
             }
 
             protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)

@@ -87,7 +87,7 @@ namespace Obnofen.SoftwareLicenseUtility
             foreach (string server in serverList)
             {
                 //Convert local host to "localhost", so we could save to remote registry
-                if (server.ToUpper().Contains(Environment.MachineName.ToUpper()))
+                if (String.Equals(server.Split('.')[0], Environment.MachineName, StringComparison.OrdinalIgnoreCase))
                 {
                     temp.Add("localhost");
                 }
@@ -206,6 +206,8 @@ namespace Obnofen.SoftwareLicenseUtility
                 };
                 process.Start();
                 String _log = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                process.Dispose();
                 
                 tBlog.Text = _log;
 

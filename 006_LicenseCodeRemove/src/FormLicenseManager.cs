@@ -89,7 +89,7 @@ namespace Obnofen.SoftwareLicenseUtility
                 //Convert local host to "localhost", so we could save to remote registry
                 if (String.Equals(server.Split('.')[0], Environment.MachineName, StringComparison.OrdinalIgnoreCase))
                 {
-                    temp.Add("localhost");
+                    temp.Add(Consts.LocalHost);
                 }
                 else
                 {
@@ -205,11 +205,11 @@ namespace Obnofen.SoftwareLicenseUtility
                     StartInfo = processInfo
                 };
                 process.Start();
-                String _log = process.StandardOutput.ReadToEnd();
+                String log = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 process.Dispose();
                 
-                tBlog.Text = _log;
+                tBlog.Text = log;
 
                 // remove the first seven lines
                 int i;
@@ -246,11 +246,11 @@ namespace Obnofen.SoftwareLicenseUtility
                 int max = this.tBlog.Lines.Count();
                 for (i = 0; i < max; i++)
                 {
-                    int strat = this.tBlog.GetFirstCharIndexFromLine(i);
-                    int end = strat + this.tBlog.Lines[i].Length;
-                    if (strat!=end)
+                    int start = this.tBlog.GetFirstCharIndexFromLine(i);
+                    int end = start + this.tBlog.Lines[i].Length;
+                    if (start!=end)
                     {
-                        int pos=this.tBlog.Find(LOG_FEATURE, strat, end, RichTextBoxFinds.MatchCase);
+                        int pos=this.tBlog.Find(LOG_FEATURE, start, end, RichTextBoxFinds.MatchCase);
                         if (pos>=0)// name found
                         {
                             string name,version,fullLine;
@@ -265,7 +265,7 @@ namespace Obnofen.SoftwareLicenseUtility
                             version = this.tBlog.SelectedText; 
 
                             fullLine = string.Format("{0, -18} v{1,-5}", name, version);
-                            this.tBlog.SelectionStart = strat;
+                            this.tBlog.SelectionStart = start;
                             this.tBlog.SelectionLength = this.tBlog.Lines[i].Length+2; //add 2 for return lineand null ending
                             this.tBlog.SelectedText = fullLine;
                             this.tBlog.SelectionStart = this.tBlog.GetFirstCharIndexFromLine(i) + this.tBlog.Lines[i].Length-6;

@@ -17,7 +17,7 @@ namespace Obnofen.Pospac.Key.Toolsets
       var operationalMAP = new OptionStateCollection(new[] { SecurityKey.Option.MAP });
       var operationalINVERSE = new OptionStateCollection(new[] { SecurityKey.Option.LV, SecurityKey.Option.ADVANCED, SecurityKey.Option.INS });
       var operationalPP = new OptionStateCollection(new[] { SecurityKey.Option.ADVANCED });
-      var operationaFM = new OptionStateCollection(new[] { SecurityKey.Option.FM });
+      var operationalFM = new OptionStateCollection(new[] { SecurityKey.Option.FM });
       var operationalGP = new OptionStateCollection(new[] { SecurityKey.Option.LV, SecurityKey.Option.INS });
 
 
@@ -25,7 +25,7 @@ namespace Obnofen.Pospac.Key.Toolsets
       this.Map.Add(tfm9, operationalINVERSE);
       this.Map.Add(tfm10, operationalINVERSE);
       this.Map.Add(tfm20, operationalGP);
-      this.Map.Add(tfm22, operationaFM);
+      this.Map.Add(tfm22, operationalFM);
       this.Map.Add(tfm23, operationalPP);
     }
 

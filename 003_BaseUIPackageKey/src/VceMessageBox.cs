@@ -218,7 +218,7 @@ namespace Obnofen.Pospac.UI.Key
                 public byte lfQuality;
                 public byte lfPitchAndFamily;
                 [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
-                public string lfFaceSize;
+                public string lfFaceName;
             }
 
             [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]

@@ -423,9 +423,7 @@ namespace Obnofen.Pospac.Engine.Invoke
             public override string ToString()
             {
                 String versionString;
-                Int32 temp = this.m_Minor;
-                Int32 major = this.m_Major;
-                versionString = string.Format("{0}.{1:D3}", major, temp);
+                versionString = string.Format("{0}.{1:D3}", this.m_Major, this.m_Minor);
                 if (versionString.EndsWith("00"))
                 {
                     versionString = versionString.Remove(versionString.Length - 2);
